@@ -1,0 +1,101 @@
+using System;
+using System.Linq;
+using System.Diagnostics;
+using Platinum.Common.Pocos;
+using Platinum.Common.Pocos.Exceptions;
+using Platinum.Common.Pocos.Service;
+using Platinum.Common.Protocols;
+using Platinum.Common.Protocols.Crontab;
+
+namespace Platinum.Crontab
+{
+    /// <summary>
+    /// Turns each configured job into a scheduled task on start; the task runner and scheduling
+    /// come from the base class.
+    /// </summary>
+    public class CrontabService : ManagerBase<CrontabCommand>
+    {
+        private readonly CrontabServiceConfig _config;
+
+        public CrontabService(CrontabServiceConfig config) : base(config)
+        {
+            _config = config;
+        }
+
+        public override void Start()
+        {
+            base.Start();
+            foreach (var crontabConfig in _config.CrontabConfigs)
+            {
+                var executionType = crontabConfig.ExecutionType;
+
+                switch (executionType)
+                {
+                    case ExecutionType.Execute:
+                        var executeArgs = new[] { crontabConfig.Command, crontabConfig.Args };
+                        // A negative start hour means start now; otherwise the first run is that
+                        // hour of today, e.g. 9.5 gives 09:30 today.
+                        if (crontabConfig.StartHour < 0)
+                        {
+                            CreateScheduledTask(ExecuteTask, executeArgs, crontabConfig.Periodicity, DateTime.Now, crontabConfig.IsSkipHoliday, crontabConfig.Name);
+                        }
+                        else
+                        {
+                            // StartHour is fractional, so 13.25 becomes 13:15 today even if that
+                            // time has already passed.
+                            CreateScheduledTask(ExecuteTask, executeArgs, crontabConfig.Periodicity, DateTime.Today.AddHours(crontabConfig.StartHour), crontabConfig.IsSkipHoliday, crontabConfig.Name);
+                        }
+                        break;
+                    // Kill jobs pass only the command, as a name fragment; Args is not used.
+                    case ExecutionType.Kill:
+                        var killArgs = new[] { crontabConfig.Command };
+                        if (crontabConfig.StartHour < 0)
+                            CreateScheduledTask(KillTask, killArgs, crontabConfig.Periodicity, DateTime.Now, crontabConfig.IsSkipHoliday, crontabConfig.Name);
+                        else
+                            CreateScheduledTask(KillTask, killArgs, crontabConfig.Periodicity, DateTime.Today.AddHours(crontabConfig.StartHour), crontabConfig.IsSkipHoliday, crontabConfig.Name);
+                        break;
+                }
+            }
+        }
+
+        private ExecutionState ExecuteTask(string[] args)
+        {
+            var state = new ExecutionState();
+            // A job with no command fails here instead of starting an empty process.
+            if (args == null || args.Length < 1)
+            {
+                throw new StasDataException("Args is null or empty");
+            }
+            var command = args[0];
+            // A missing argument string starts the program with no arguments.
+            var arguments = "";
+            if (args.Length > 1)
+                arguments = args[1];
+
+            var p = new Process();
+            var pi = new ProcessStartInfo(command, arguments);
+            p.StartInfo = pi;
+            // The task succeeds once the process starts; it does not wait for the process to exit.
+            p.Start();
+
+            state.Success();
+            return state;
+        }
+
+        private ExecutionState KillTask(string[] args)
+        {
+            var state = new ExecutionState();
+            if (args == null || args.Length < 1)
+            {
+                throw new StasDataException("Args is null or empty");
+            }
+            var command = args[0];
+            // Matching is a case-sensitive substring of the process name, so "Trade" also ends
+            // "TradeMonitor"; every match is ended, and none ending is still success.
+            Process.GetProcesses().Where(p => p.ProcessName.Contains(command)).ToList().ForEach(p => p.Kill());
+
+            state.Success();
+            return state;
+        }
+    }
+}
