@@ -8,6 +8,8 @@ using Platinum.Common.Protocols;
 using Platinum.Common.Protocols.Crontab;
 using Platinum.Common.Utils;
 
+[assembly: log4net.Config.XmlConfigurator]
+
 namespace Platinum.Crontab
 {
     internal class Program

@@ -1,0 +1,7 @@
+namespace Platinum.Common.Constants
+{
+    public enum PlatinumService
+    {
+        Crontab,
+    }
+}

@@ -1,0 +1,7 @@
+namespace Platinum.Common.Protocols.Crontab
+{
+    public enum CrontabCommand
+    {
+        Start,
+    }
+}
