@@ -72,7 +72,7 @@ namespace Platinum.Crontab
             if (args.Length > 1)
                 arguments = args[1];
 
-            var p = new Process();
+            using var p = new Process();
             var pi = new ProcessStartInfo(command, arguments);
             p.StartInfo = pi;
             // The task succeeds once the process starts; it does not wait for the process to exit.
@@ -92,7 +92,15 @@ namespace Platinum.Crontab
             var command = args[0];
             // Matching is a case-sensitive substring of the process name, so "Trade" also ends
             // "TradeMonitor"; every match is ended, and none ending is still success.
-            Process.GetProcesses().Where(p => p.ProcessName.Contains(command)).ToList().ForEach(p => p.Kill());
+            // A match that can't be ended fails the task once the rest are ended.
+            Exception error = null;
+            Process.GetProcesses().Where(p => p.ProcessName.Contains(command)).ToList().ForEach(p =>
+            {
+                try { p.Kill(); }
+                catch (Exception e) { error = e; }
+            });
+            if (error != null)
+                throw error;
 
             state.Success();
             return state;
