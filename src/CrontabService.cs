@@ -27,9 +27,7 @@ namespace Platinum.Crontab
             base.Start();
             foreach (var crontabConfig in _config.CrontabConfigs)
             {
-                var executionType = crontabConfig.ExecutionType;
-
-                switch (executionType)
+                switch (crontabConfig.ExecutionType)
                 {
                     case ExecutionType.Execute:
                         var executeArgs = new[] { crontabConfig.Command, crontabConfig.Args };
@@ -73,8 +71,7 @@ namespace Platinum.Crontab
                 arguments = args[1];
 
             using var p = new Process();
-            var pi = new ProcessStartInfo(command, arguments);
-            p.StartInfo = pi;
+            p.StartInfo = new ProcessStartInfo(command, arguments);
             // The task succeeds once the process starts; it does not wait for the process to exit.
             p.Start();
 
